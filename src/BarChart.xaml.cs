@@ -112,13 +112,13 @@ namespace VelveRel
                 if (recompute)
                 {
                     tempBar = Bars[i];
-                    tempBar.Percentage = CalcPercentage((double)tempBar.Value);
+                    tempBar.Percentage = CalcPercentage(tempBar.Value);
                     Bars[i] = tempBar;
                 }
 
                 // Heights are clamped below, so percentages beyond 0..1 still draw inside the
                 // control.
-                rectHeight = this.ActualHeight * (double)Bars[i].Percentage;
+                rectHeight = this.ActualHeight * Bars[i].Percentage;
 
                 //if rectangle is out of bounds, draw it to the bounds
                 if (rectHeight > this.ActualHeight) rectHeight = this.ActualHeight;
@@ -172,7 +172,7 @@ namespace VelveRel
             foreach (var v in Bars)
             {
                 if (v.Value > tempMax)
-                    tempMax = (double)v.Value;
+                    tempMax = v.Value;
             }
 
             // Example: upperLimit 100, upperLimitPercentage 0.9, rangePercentage 0.2 gives a rise
